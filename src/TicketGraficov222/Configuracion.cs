@@ -285,6 +285,7 @@ class Configuracion {
         StringFormat stringFormat = new System.Drawing.StringFormat();
         stringFormat.Alignment = StringAlignment.Near;
         stringFormat.LineAlignment = StringAlignment.Near;
+        stringFormat.FormatFlags = StringFormatFlags.NoClip;
         linesPerPage = 1000 /
         printFont.GetHeight( ev.Graphics );
         if( primerHoja ) {
@@ -315,6 +316,7 @@ class Configuracion {
                     ev.Graphics.DrawImage( image, rec );
                     bImprimeQR = true;
                 }
+                ev.HasMorePages = false;
                 break;
             }
             

@@ -110,7 +110,7 @@ public partial class Ticket : Form {
                 }
                 sNegritas = aNegritas[j];
                 if( sNegritas.Contains( "<N>" ) && sNegritas.Contains( "</N>" ) ) {
-                    sTextoNegrita = sNegritas.Substring( sNegritas.IndexOf( "<N>" ), sNegritas.IndexOf( "</N>" ) );
+                    sTextoNegrita = sNegritas.Substring( sNegritas.IndexOf( "<N>" ), sNegritas.IndexOf( "</N>" ) - sNegritas.IndexOf( "<N>" ) );
                     configuracion.dicNegrita.Add( j, sTextoNegrita );
                     sNegritas = sNegritas.Replace( "<N>", "   " );
                     sNegritas = sNegritas.Replace( "</N>", "    " );
