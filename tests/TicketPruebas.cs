@@ -36,7 +36,7 @@ public class TicketPruebas {
             logo.Save( sLogo );
         }
         string sTicket = Escribe( "ticket.txt", string.Join( "\r\n", aRenglones ), Encoding.GetEncoding( "ISO-8859-1" ) );
-        string sParametros = Escribe( "params.txt", "TICKET\r\n" + sTicket + "\r\n" + sLogo + "\r\nhttps://ejemplo.mx/factura/123", Encoding.UTF8 );
+        string sParametros = Escribe( "params.txt", "TICKET\r\n" + sTicket + "\r\n" + sLogo + "\r\nhttps://ejemplo.mx/factura/123\r\n", Encoding.UTF8 );
         string sLog = Path.Combine( sCarpeta, "log.txt" );
         DateTime inicio = DateTime.Now;
 
@@ -53,6 +53,19 @@ public class TicketPruebas {
         foreach( string sEsperado in new[] { "TIENDA LA ESPAÑOLA", "Café americano", "Pan dulce", "TOTAL:", "$295.50", "Gracias por su compra" } )
             Assert.Contains( sEsperado, sTexto );
         Assert.Contains( "Bold", Corre( "pdffonts", sPdf ) );
+        // El logo y el QR, aunque el archivo de parámetros termine con salto de línea.
+        Assert.Equal( 2, Corre( "pdfimages", "-list " + sPdf ).Split( '\n' ).Count( l => l.Contains( " image " ) ) );
+    }
+
+    [Fact]
+    public void ImprimeSinLogoYConQRQueNoCabe() {
+        string sTicket = Escribe( "ticket.txt", "TOTAL:  <N>$53.50</N>", Encoding.UTF8 );
+        // Sólo impresora y ticket, con salto al final; logo vacío y un QR de más de 108 bytes, que no cabe en la versión 8 con corrección Q.
+        foreach( string sParametros in new[] { "TICKET\r\n" + sTicket + "\r\n", "TICKET\r\n" + sTicket + "\r\n\r\n" + new string( 'x', 200 ) } ) {
+            DateTime inicio = DateTime.Now;
+            Ejecuta( Path.Combine( sCarpeta, "log.txt" ), Escribe( "params.txt", sParametros, Encoding.UTF8 ) );
+            Assert.Contains( "$53.50", Corre( "pdftotext", Assert.Single( PdfsDesde( inicio ) ) + " -" ) );
+        }
     }
 
     [Fact]

@@ -313,7 +313,8 @@ class Configuracion {
                     rec.Height = 113;
                     rec.X = 35;
                     rec.Y = rec.Y + 20;
-                    ev.Graphics.DrawImage( image, rec );
+                    if( image != null )
+                        ev.Graphics.DrawImage( image, rec );
                     bImprimeQR = true;
                 }
                 ev.HasMorePages = false;

@@ -83,13 +83,13 @@ public partial class Ticket : Form {
             }
             if( aArchivos.Length > 2 ) {
                 sLogo = aArchivos[2].Replace( "\n", "" );
-                if( !ValidaRuta( sLogo, ref sError ) ) {
+                if( !sLogo.Equals( "" ) && !ValidaRuta( sLogo, ref sError ) ) {
                     oLogTicket.CreaLog( sError, true );
                     Close();
                     return;
                 }
             }
-            if( aArchivos.Length == 4 )
+            if( aArchivos.Length >= 4 )
                 sQR = aArchivos[3].Replace( "\n", "" );
             sCad = File.ReadAllText( sArchivoTicket, Encoding.GetEncoding( "ISO-8859-1" ) );
             aNegritas = sCad.Split( Convert.ToChar( 13 ) );
