@@ -192,7 +192,7 @@ class Configuracion {
         sEnter = texto.Split( Convert.ToChar( 13 ) );
         for( i = 0; i <= sEnter.Length - 1; i++ ) {
             texto = sEnter[i].Trim();
-            iCentrado = Convert.ToInt32( ( 31 - texto.Length ) / 2 ) + texto.Length;
+            iCentrado = ( 31 - texto.Length ) / 2 + texto.Length;
             if( iCentrado < 0 ) {
                 iCentrado = 0;
             }
@@ -237,7 +237,7 @@ class Configuracion {
     /// agrega un renglon con subrayado
     /// </summary>
     public void AgregaSubrayado() {
-        AgregaRenglon( "-".PadLeft( TotalCaracteres, Convert.ToChar( "-" ) ) );
+        AgregaRenglon( "-".PadLeft( TotalCaracteres, '-' ) );
     }
 
     /// <summary>
@@ -250,7 +250,6 @@ class Configuracion {
             for( int i = 0; i <= _renglones.Count - 1; i++ )
                 renglonesTicket.AppendLine( _renglones[i].ToString() );
             PrintDocument pd = new PrintDocument();
-            Margins margenImpresion = new Margins( 0, 0, 0, 0 );
             pd.PrinterSettings.PrinterName = impresora;
             Margins margins = new Margins( 0, 0, 0, 0 );
             pd.DefaultPageSettings.Margins = margins;
@@ -323,9 +322,9 @@ class Configuracion {
             
             if( line.Length > _totalCaracteres ) {
                 if( dicNegrita.ContainsKey( j ) ) {
-                    printFont = new Font( "Lucida Console", 7, FontStyle.Bold );
+                    printFont = new Font( NombreFuente, TamanoFuente, FontStyle.Bold );
                 } else {
-                    printFont = new Font( "Lucida Console", 7 );
+                    printFont = new Font( NombreFuente, TamanoFuente );
                 }
                 texto = line.Substring( 0, _totalCaracteres );
                 y += Convert.ToInt32( printFont.GetHeight( ev.Graphics ) );
@@ -333,9 +332,9 @@ class Configuracion {
                 ev.Graphics.DrawString( texto, printFont, Brushes.Black, rec, stringFormat );
                 cont++;
                 if( dicNegrita.ContainsKey( j ) ) {
-                    printFont = new Font( "Lucida Console", 7, FontStyle.Bold );
+                    printFont = new Font( NombreFuente, TamanoFuente, FontStyle.Bold );
                 } else {
-                    printFont = new Font( "Lucida Console", 7 );
+                    printFont = new Font( NombreFuente, TamanoFuente );
                 }
                 texto = line.Substring( _totalCaracteres );
                 y += Convert.ToInt32( printFont.GetHeight( ev.Graphics ) );
@@ -353,9 +352,9 @@ class Configuracion {
             } else {
                 texto = line;
                 if( dicNegrita.ContainsKey( j ) ) {
-                    printFont = new Font( "Lucida Console", 7, FontStyle.Bold );
+                    printFont = new Font( NombreFuente, TamanoFuente, FontStyle.Bold );
                 } else {
-                    printFont = new Font( "Lucida Console", 7 );
+                    printFont = new Font( NombreFuente, TamanoFuente );
                 }
                 y += Convert.ToInt32( printFont.GetHeight( ev.Graphics ) );
                 rec = new Rectangle( 0, y, 250, printFont.Height );

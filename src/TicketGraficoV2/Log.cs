@@ -10,9 +10,9 @@ class Log {
     }
 
     public void CreaLog( string mensaje, bool agrega = false ) {
-        mensaje = string.Format( DateTime.Now.ToString() + ":" + mensaje, new object[0] );
+        mensaje = string.Format( DateTime.Now.ToString() + ":" + mensaje );
         using( StreamWriter outfile = new StreamWriter( nombreArchivo, agrega ) ) {
-            outfile.Write( mensaje.ToString() + Environment.NewLine );
+            outfile.Write( mensaje + Environment.NewLine );
         }
     }
 }

@@ -23,7 +23,6 @@ public partial class Ticket : Form {
             Configuracion configuracion = null;
             string[] aParametros, aArchivos, aNegritas;
             string sQR = "";
-            string sQR_Ruta;
             string sLogo = "";
             string sError = "";
             string sArchivoLog = "";
@@ -34,7 +33,6 @@ public partial class Ticket : Form {
             string sParametros = "";
             string sNegritas = "";
             string sNombreImpresora = "";
-            sQR_Ruta = AppDomain.CurrentDomain.BaseDirectory + @"\qr.png";
 
             //************************************************
             //Se reciben parámetros
